@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Interop;
 using System.Windows.Media;
 using ScreenRecorder.Core.Models;
 using ScreenRecorder.Core.Native;
@@ -67,6 +68,26 @@ namespace ScreenRecorder.App.Views
             Top = SystemParameters.VirtualScreenTop;
             Width = SystemParameters.VirtualScreenWidth;
             Height = SystemParameters.VirtualScreenHeight;
+        }
+
+        // Ставит окно точно поверх виртуального экрана в физических пикселях.
+        private void ApplyBoundsFromVirtualScreen()
+        {
+            NativeMethods.SetWindowPos(new WindowInteropHelper(this).Handle, IntPtr.Zero,
+                _virtualScreen.X, _virtualScreen.Y, _virtualScreen.Width, _virtualScreen.Height,
+                NativeMethods.SWP_NOZORDER | NativeMethods.SWP_NOACTIVATE);
+        }
+
+        private Point DipToScreen(Point dip) =>
+            new(_virtualScreen.X + dip.X * _dpiScaleX, _virtualScreen.Y + dip.Y * _dpiScaleY);
+
+        private ScreenRect ClampToVirtualScreen(ScreenRect r)
+        {
+            int left = Math.Max(r.X, _virtualScreen.X);
+            int top = Math.Max(r.Y, _virtualScreen.Y);
+            int right = Math.Min(r.X + r.Width, _virtualScreen.X + _virtualScreen.Width);
+            int bottom = Math.Min(r.Y + r.Height, _virtualScreen.Y + _virtualScreen.Height);
+            return new ScreenRect(left, top, right - left, bottom - top);
         }
 
         private Point CurrentMouseDip()
