@@ -16,4 +16,16 @@ public class SettingsServiceTests
 
         Assert.Equal((7, "/tmp/записи", true), (loaded.CountdownSeconds, loaded.OutputFolder, loaded.ShortcutOffered));
     }
+
+    [Fact]
+    public void BrokenSettingsFileGivesTheDefaults()
+    {
+        string path = Path.GetTempFileName();
+        File.WriteAllText(path, "{\"CountdownSeconds\": 7, \"OutputFol");
+
+        var loaded = new SettingsService(path);
+        File.Delete(path);
+
+        Assert.Equal((3, new SettingsService("нет такого файла").OutputFolder), (loaded.CountdownSeconds, loaded.OutputFolder));
+    }
 }

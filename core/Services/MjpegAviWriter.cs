@@ -36,6 +36,13 @@ public sealed class MjpegAviWriter : IDisposable
 
     public int FrameCount => _index.Count;
 
+    /// <summary>
+    /// Уместится ли ещё кадр такой длины с его строкой в idx1: размеры и смещения в AVI 1.0 32-битные,
+    /// поэтому файл не должен перейти 2 ГБ.
+    /// </summary>
+    public bool HasRoomFor(int jpegLength) =>
+        _writer.BaseStream.Position + 8 + jpegLength + 1 + 8 + 16L * (_index.Count + 1) <= int.MaxValue;
+
     public void WriteFrame(byte[] jpeg)
     {
         _index.Add(((int)_writer.BaseStream.Position - MoviStart, jpeg.Length));

@@ -18,8 +18,8 @@ public sealed class RecordingService : IDisposable
 
     public bool IsRecording => _thread != null;
 
-    /// <summary>Запись закончилась (Stop или предел длительности); аргумент — путь к файлу.</summary>
-    public event EventHandler<string>? Completed;
+    /// <summary>Запись закончилась (Stop, предел длительности или ошибка); аргумент — путь к файлу и ошибка, если была.</summary>
+    public event EventHandler<(string Path, Exception? Error)>? Completed;
 
     public void Start(ScreenRect region, string path, bool watermark, TimeSpan? limit)
     {
@@ -46,6 +46,7 @@ public sealed class RecordingService : IDisposable
 
     private void Run(ScreenRect region, string path, bool watermark, TimeSpan? limit)
     {
+        Exception? error = null;
         try
         {
             using var writer = new MjpegAviWriter(path, region.Width, region.Height, FramesPerSecond);
@@ -62,16 +63,21 @@ public sealed class RecordingService : IDisposable
 
                 // Если съёмка отстала, повторяем последний кадр: длительность файла равна времени записи.
                 int due = Math.Min(maxFrames, (int)(clock.Elapsed.TotalSeconds * FramesPerSecond) + 1);
-                do writer.WriteFrame(jpeg); while (writer.FrameCount < due);
+                if (!writer.HasRoomFor(jpeg.Length)) break;
+                do writer.WriteFrame(jpeg); while (writer.FrameCount < due && writer.HasRoomFor(jpeg.Length));
 
                 TimeSpan wait = TimeSpan.FromSeconds((double)writer.FrameCount / FramesPerSecond) - clock.Elapsed;
                 if (wait > TimeSpan.Zero) _stop.Wait(wait);
             }
         }
+        catch (Exception e)
+        {
+            error = e;
+        }
         finally
         {
             _thread = null;
-            Completed?.Invoke(this, path);
+            Completed?.Invoke(this, (path, error));
         }
     }
 

@@ -15,7 +15,9 @@ public sealed class SettingsService
         _path = path;
         if (!File.Exists(path)) return;
 
-        var saved = JsonSerializer.Deserialize<Values>(File.ReadAllText(path));
+        Values? saved;
+        try { saved = JsonSerializer.Deserialize<Values>(File.ReadAllText(path)); }
+        catch (JsonException) { return; } // испорченный файл: остаются настройки по умолчанию
         if (saved == null) return;
         CountdownSeconds = saved.CountdownSeconds;
         OutputFolder = saved.OutputFolder;

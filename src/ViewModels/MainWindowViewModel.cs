@@ -23,7 +23,7 @@ public partial class MainWindowViewModel : ObservableObject
     public MainWindowViewModel()
     {
         // Stop ждёт фоновый поток в UI-потоке, поэтому сюда — без ожидания.
-        _recorder.Completed += (_, path) => Application.Current.Dispatcher.InvokeAsync(() => OnRecordingCompleted(path));
+        _recorder.Completed += (_, result) => Application.Current.Dispatcher.InvokeAsync(() => OnRecordingCompleted(result.Path, result.Error));
     }
 
     public ObservableCollection<FileInfo> Recordings { get; } = new();
@@ -114,10 +114,10 @@ public partial class MainWindowViewModel : ObservableObject
         return activated;
     }
 
-    private void OnRecordingCompleted(string path)
+    private void OnRecordingCompleted(string path, Exception? error)
     {
-        Recordings.Insert(0, new FileInfo(path));
-        StatusText = $"Запись сохранена: {Path.GetFileName(path)}";
+        if (File.Exists(path)) Recordings.Insert(0, new FileInfo(path));
+        StatusText = error == null ? $"Запись сохранена: {Path.GetFileName(path)}" : $"Запись прервана: {error.Message}";
         OnPropertyChanged(nameof(RecordButtonText));
     }
 }
