@@ -83,14 +83,14 @@ public partial class ActivationWindow : Window
 
     private void OnActivateClick(object sender, RoutedEventArgs e)
     {
-        if (_trialService.TryActivate(KeyBox.Text, out string load))
+        if (_trialService.TryActivate(KeyBox.Text, out string message))
         {
             DialogResult = true;
             Close();
             return;
         }
 
-        ResultText.Text = load;
+        ResultText.Text = message;
         ResultText.Foreground = (System.Windows.Media.Brush)FindResource("WarningBrush");
     }
 
