@@ -15,8 +15,7 @@ namespace ScreenRecorder.App
 
         public MainWindow()
         {
-            var vm = new MainWindowViewModel();
-            DataContext = vm;
+            DataContext = new MainWindowViewModel();
 
             InitializeComponent();
 
@@ -66,9 +65,9 @@ namespace ScreenRecorder.App
         // вертикальной полосы прокрутки листают его по горизонтали.
         private void OnRecordingsPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (sender is not ListView) return;
+            if (sender is not ListView list) return;
 
-            var viewer = FindScrollViewer((DependencyObject)sender);
+            var viewer = FindScrollViewer(list);
             if (viewer == null) return;
 
             bool horizontalGesture = (Keyboard.Modifiers & ModifierKeys.Shift) != 0;
